@@ -25,7 +25,7 @@ namespace CRMSecurityProvider.Service
     #endregion
 
     #region Properties
-    protected ICrmMetadataServiceV3 CrmMetadataService
+    protected IMetadataService CrmMetadataService
     {
       get
       {
@@ -35,7 +35,7 @@ namespace CRMSecurityProvider.Service
       }
     }
 
-    protected ICrmServiceV3 CrmService
+    protected ICrmService CrmService
     {
       get
       {

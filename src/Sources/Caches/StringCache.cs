@@ -32,7 +32,7 @@ namespace CRMSecurityProvider.Sources.Caches
       this.InnerCache.Remove(roleName);
     }
 
-    public void Set(string roleName, string membersToCache)
+    public void Add(string roleName, string membersToCache)
     {
       // The absolute expiry is computed per write, so re-setting a role restarts its lifetime.
       this.InnerCache.Add(roleName, membersToCache, TypeUtil.SizeOfString(membersToCache), DateTime.UtcNow.Add(this.ExpirationSpan));

@@ -19,10 +19,10 @@ namespace CRMSecurityProvider.Sources.Caches
     {
       var expirationPeriod = DateTime.UtcNow.Add(Settings.UserCacheLifetime);
 
-      this.InnerCache.Add(user.Name, user.Key, TypeUtil.SizeOfGuid(), expirationPeriod);
+      this.InnerCache.Add(user.Name, user.ID, TypeUtil.SizeOfGuid(), expirationPeriod);
       // Each user is stored twice: name maps to key, key string maps to the user. Both entries
       // share one expiry instant.
-      this.InnerCache.Add(user.Key.ToString(), user, user.GetDataLength(), expirationPeriod);
+      this.InnerCache.Add(user.ID.ToString(), user, user.GetDataLength(), expirationPeriod);
     }
 
     public CRMUser Get(string userName)
@@ -58,7 +58,7 @@ namespace CRMSecurityProvider.Sources.Caches
       {
         foreach (var property in properties)
         {
-          user.SetProperty(property.Key, property.Value);
+          user.SetPropertyValue(property.Key, property.Value);
         }
       }
     }
@@ -105,7 +105,7 @@ namespace CRMSecurityProvider.Sources.Caches
       if (user != null)
       {
         // Removes only through the name, so both entries go together.
-        this.InnerCache.Remove(user.Name);
+        this.Remove(user.Name);
       }
     }
 
