@@ -1028,10 +1028,12 @@ namespace CRMSecurityProvider.Service
               var picklistAttribute = crmAttr as PicklistContactAttribute;
               // A label maps to its option value. Only a value above zero is sent. Otherwise the
               // user is shown a message and the property is left out entirely.
-              var val = picklistAttribute.Options[strVal];
+              int val;
+              picklistAttribute.Options.TryGetValue(strVal, out val);
               if (val > 0)
               {
                 pickListProperty.Value.Value = val;
+                pickListProperty.Value.name = strVal;
               }
               else
               {
