@@ -84,11 +84,12 @@ namespace CrmStandIn
         string request = new StreamReader(context.Request.InputStream).ReadToEnd();
         string action = (context.Request.Headers["SOAPAction"] ?? string.Empty).Trim('"');
         action = action.Substring(action.LastIndexOf('/') + 1);
+        string path = context.Request.Url.AbsolutePath.ToLowerInvariant();
         lock (this.store)
         {
-          body = context.Request.Url.AbsolutePath.EndsWith("/mscrmservices/2006/metadataservice.asmx", StringComparison.OrdinalIgnoreCase)
-            ? this.Metadata(action, request)
-            : this.Crm(action, request);
+          body = path.EndsWith("/mscrmservices/2006/metadataservice.asmx") ? this.Metadata(action, request)
+            : path.EndsWith("/mscrmservices/2006/crmservice.asmx") ? this.Crm(action, request)
+            : throw new ArgumentException("The stand-in serves no " + path + ".");
         }
 
         context.Response.StatusCode = 200;
