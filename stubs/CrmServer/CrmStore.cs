@@ -195,8 +195,8 @@ namespace CrmStandIn
       var document = new XmlDocument();
       document.LoadXml(fetchXml);
       var entity = (XmlElement)document.SelectSingleNode("fetch/entity");
-      var query = new QueryExpression { EntityName = entity.GetAttribute("name") };
-      ReadFetchEntity(entity, query);
+      LinkEntity root = ReadFetchLink(entity);
+      var query = new QueryExpression { EntityName = root.LinkToEntityName, Criteria = root.LinkCriteria, LinkEntities = root.LinkEntities };
       List<Record> rows = this.Select(query).ToList();
 
       var result = new StringBuilder("<resultset>");
@@ -224,12 +224,6 @@ namespace CrmStandIn
       }
 
       return result.Append("</resultset>").ToString();
-    }
-
-    private static void ReadFetchEntity(XmlElement element, QueryExpression query)
-    {
-      query.Criteria = ReadFetchFilter((XmlElement)element.SelectSingleNode("filter"));
-      query.LinkEntities = element.SelectNodes("link-entity").Cast<XmlElement>().Select(ReadFetchLink).ToArray();
     }
 
     private static LinkEntity ReadFetchLink(XmlElement element)
@@ -272,7 +266,7 @@ namespace CrmStandIn
         throw new ArgumentException("The stand-in has no " + query.EntityName + " entity.");
       }
 
-      return rows.Where(row => Matches(row, query.Criteria) && (query.LinkEntities ?? new LinkEntity[0]).All(link => this.Joins(row, link)));
+      return rows.Where(row => this.Matches(row, query.Criteria, query.LinkEntities));
     }
 
     /// <summary>
@@ -282,7 +276,15 @@ namespace CrmStandIn
     {
       string key = Text(row, link.LinkFromAttributeName);
       return this.entities[link.LinkToEntityName].Any(linked => key != null && string.Equals(key, Text(linked, link.LinkToAttributeName), StringComparison.OrdinalIgnoreCase)
-        && Matches(linked, link.LinkCriteria) && (link.LinkEntities ?? new LinkEntity[0]).All(inner => this.Joins(linked, inner)));
+        && this.Matches(linked, link.LinkCriteria, link.LinkEntities));
+    }
+
+    /// <summary>
+    /// True when the record meets the filter and every link joins it.
+    /// </summary>
+    private bool Matches(Record row, FilterExpression filter, LinkEntity[] links)
+    {
+      return Matches(row, filter) && (links ?? new LinkEntity[0]).All(link => this.Joins(row, link));
     }
 
     private static bool Matches(Record row, FilterExpression filter)
