@@ -27,11 +27,12 @@ namespace CRMSecurityProvider.Sources.Caches
 
     public CRMUser Get(string userName)
     {
-      if (this.InnerCache.ContainsKey(userName))
+      var userKey = this.InnerCache.GetValue(userName);
+      if (userKey != null)
       {
         // A name lookup goes through the key entry; if only the user entry has expired this
         // returns null.
-        return this.Get((Guid)this.InnerCache.GetValue(userName));
+        return this.Get((Guid)userKey);
       }
 
       return null;
