@@ -531,13 +531,13 @@ namespace CRMSecurityProvider.Service
       filter1.Conditions = new[] { conditionState, conditionNull, conditionEmpty };
       filter1.FilterOperator = LogicalOperator.And;
 
-      ConditionExpression condition2State = new ConditionExpression();
-      condition2State.AttributeName = "listname";
-      condition2State.Operator = ConditionOperator.Equal;
-      condition2State.Values = new object[] { roleName };
+      ConditionExpression conditionListName = new ConditionExpression();
+      conditionListName.AttributeName = "listname";
+      conditionListName.Operator = ConditionOperator.Equal;
+      conditionListName.Values = new object[] { roleName };
 
       FilterExpression filter2 = new FilterExpression();
-      filter2.Conditions = new[] { condition2State };
+      filter2.Conditions = new[] { conditionListName };
       filter2.FilterOperator = LogicalOperator.And;
 
       LinkEntity link2 = new LinkEntity();
@@ -1149,13 +1149,13 @@ namespace CRMSecurityProvider.Service
             break;
           case AttributeType.Picklist:
             result = SupportedTypes.Picklist;
-            var pWebResource = attributeMetadata as PicklistAttributeMetadata;
-            if (pWebResource != null)
+            var picklistMetadata = attributeMetadata as PicklistAttributeMetadata;
+            if (picklistMetadata != null)
             {
               options = new Dictionary<string, int>();
               // Options are keyed by their description. Two options with the same description make
               // Dictionary.Add throw.
-              pWebResource.Options.ToList().ForEach(option => options.Add(option.Description, option.OptionValue));
+              picklistMetadata.Options.ToList().ForEach(option => options.Add(option.Description, option.OptionValue));
             }
             break;
           default:
@@ -1288,20 +1288,20 @@ namespace CRMSecurityProvider.Service
       condition.Operator = conditionOperator;
       condition.Values = values;
 
-      ConditionExpression condition2 = new ConditionExpression();
-      condition2.AttributeName = "membertype";
-      condition2.Operator = ConditionOperator.Equal;
-      condition2.Values = new object[] { 2 };//dynamic marketing lists
+      ConditionExpression conditionMemberType = new ConditionExpression();
+      conditionMemberType.AttributeName = "membertype";
+      conditionMemberType.Operator = ConditionOperator.Equal;
+      conditionMemberType.Values = new object[] { 2 };//dynamic marketing lists
 
-      ConditionExpression condition3 = new ConditionExpression();
-      condition3.AttributeName = "statecode";
-      condition3.Operator = ConditionOperator.Equal;
-      condition3.Values = new object[] { "Active" };
+      ConditionExpression conditionState = new ConditionExpression();
+      conditionState.AttributeName = "statecode";
+      conditionState.Operator = ConditionOperator.Equal;
+      conditionState.Values = new object[] { "Active" };
 
       FilterExpression filter = new FilterExpression();
       // Every role query is also limited to dynamic (membertype 2) and active lists, whatever
       // condition the caller passes.
-      filter.Conditions = new[] { condition, condition2, condition3 };
+      filter.Conditions = new[] { condition, conditionMemberType, conditionState };
       filter.FilterOperator = LogicalOperator.And;
 
       string[] columns = new[] { "listid", "listname" };
@@ -1345,10 +1345,10 @@ namespace CRMSecurityProvider.Service
       condition.Operator = conditionOperator;
       condition.Values = values;
 
-      ConditionExpression condition3 = new ConditionExpression();
-      condition3.AttributeName = "statecode";
-      condition3.Operator = ConditionOperator.Equal;
-      condition3.Values = new object[] { "Active" };
+      ConditionExpression conditionState = new ConditionExpression();
+      conditionState.AttributeName = "statecode";
+      conditionState.Operator = ConditionOperator.Equal;
+      conditionState.Values = new object[] { "Active" };
 
       ConditionExpression conditionNull = new ConditionExpression();
       conditionNull.AttributeName = Settings.UniqueKeyProperty;
@@ -1362,7 +1362,7 @@ namespace CRMSecurityProvider.Service
       FilterExpression filter = new FilterExpression();
       // Besides the caller's condition, only active contacts with a non-null, non-empty unique key
       // are returned. A contact without a user name never becomes a user.
-      filter.Conditions = new[] { condition, condition3, conditionNull, conditionEmpty };
+      filter.Conditions = new[] { condition, conditionState, conditionNull, conditionEmpty };
       filter.FilterOperator = LogicalOperator.And;
 
       QueryExpression request = new QueryExpression();
@@ -1410,9 +1410,9 @@ namespace CRMSecurityProvider.Service
 
       // Every returned attribute is copied into the profile, since GetContacts asks for all
       // columns.
-      foreach (Property cProperty in item.Properties)
+      foreach (Property property in item.Properties)
       {
-        user.SetPropertyValue(cProperty.Name, GetPropertyValue(cProperty));
+        user.SetPropertyValue(property.Name, GetPropertyValue(property));
       }
 
       return user;
