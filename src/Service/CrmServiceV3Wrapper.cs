@@ -424,8 +424,7 @@ namespace CRMSecurityProvider.Service
             XmlNode listNameNode = marketingListNode.SelectSingleNode("listname");
             if (listNameNode != null)
             {
-              string listName = listNameNode.InnerText;
-              userRoles.Add(listName);
+              userRoles.Add(listNameNode.InnerText);
             }
           }
           // An empty result is cached as "", which is not null, so a user with no roles is still
@@ -921,8 +920,7 @@ namespace CRMSecurityProvider.Service
               var crmFloatProperty = new CrmFloatProperty { Name = propertyName, Value = new CrmFloat { IsNull = true } };
               if (propertyValue is float)
               {
-                var floatValue = (float)propertyValue;
-                crmFloatProperty.Value.Value = floatValue;
+                crmFloatProperty.Value.Value = (float)propertyValue;
                 crmFloatProperty.Value.IsNull = false;
               }
               else
@@ -1001,7 +999,6 @@ namespace CRMSecurityProvider.Service
           }
         case SupportedTypes.Picklist:
           {
-            string strVal = propertyValue as string;
             var pickListProperty = new PicklistProperty { Name = propertyName, Value = new Picklist() };
             var crmAttr = new ContactAttribute(SupportedTypes.Picklist);
             if (MetadataCache.ContainsKey(propertyName))
@@ -1023,17 +1020,17 @@ namespace CRMSecurityProvider.Service
                 MetadataCache.Add(propertyName, crmAttr);
               }
             }
-            if (crmAttr != null && crmAttr is PicklistContactAttribute && !String.IsNullOrEmpty(strVal))
+            if (crmAttr is PicklistContactAttribute && !String.IsNullOrEmpty(strValue))
             {
               var picklistAttribute = crmAttr as PicklistContactAttribute;
               // A label maps to its option value. Only a value above zero is sent. Otherwise the
               // user is shown a message and the property is left out entirely.
               int val;
-              picklistAttribute.Options.TryGetValue(strVal, out val);
+              picklistAttribute.Options.TryGetValue(strValue, out val);
               if (val > 0)
               {
                 pickListProperty.Value.Value = val;
-                pickListProperty.Value.name = strVal;
+                pickListProperty.Value.name = strValue;
               }
               else
               {
