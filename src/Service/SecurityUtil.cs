@@ -19,9 +19,9 @@ namespace CRMSecurityProvider.Service
         return new NetworkCredential(login, password);
     }
 
-    public static string SetConnectionGroupName(NetworkCredential credential)
+    public static string GetConnectionGroupName(NetworkCredential credential)
     {
-      string stringToHash = (credential.UserName + credential.Password + credential.Domain);
+      string stringToHash = credential.UserName + credential.Password + credential.Domain;
       byte[] bytes = Encoding.UTF8.GetBytes(stringToHash);
       SHA1Managed sha1Hasher = new SHA1Managed();
       byte[] hashedBytes = sha1Hasher.ComputeHash(bytes);

@@ -21,10 +21,10 @@ namespace CRMSecurityProvider.Tests
     [Fact]
     public void ConnectionGroupNameFollowsTheCredentials()
     {
-      var ann = SecurityUtil.SetConnectionGroupName(SecurityUtil.CreateNetworkCredential(@"CORP\ann", "secret"));
-      Assert.Equal(ann, SecurityUtil.SetConnectionGroupName(SecurityUtil.CreateNetworkCredential(@"CORP\ann", "secret")));
-      Assert.NotEqual(ann, SecurityUtil.SetConnectionGroupName(SecurityUtil.CreateNetworkCredential(@"CORP\ann", "other")));
-      Assert.NotEqual(ann, SecurityUtil.SetConnectionGroupName(SecurityUtil.CreateNetworkCredential(@"CORP\bob", "secret")));
+      var ann = SecurityUtil.GetConnectionGroupName(SecurityUtil.CreateNetworkCredential(@"CORP\ann", "secret"));
+      Assert.Equal(ann, SecurityUtil.GetConnectionGroupName(SecurityUtil.CreateNetworkCredential(@"CORP\ann", "secret")));
+      Assert.NotEqual(ann, SecurityUtil.GetConnectionGroupName(SecurityUtil.CreateNetworkCredential(@"CORP\ann", "other")));
+      Assert.NotEqual(ann, SecurityUtil.GetConnectionGroupName(SecurityUtil.CreateNetworkCredential(@"CORP\bob", "secret")));
     }
   }
 }

@@ -45,7 +45,7 @@ namespace CRMSecurityProvider.crm.webservice {
             System.Net.NetworkCredential credential = SecurityUtil.CreateNetworkCredential(settings.User, settings.Password);
             service.Url = url;
             service.Credentials = credential;
-            service.ConnectionGroupName = SecurityUtil.SetConnectionGroupName(credential);
+            service.ConnectionGroupName = SecurityUtil.GetConnectionGroupName(credential);
             service.PreAuthenticate = true;
             service.UnsafeAuthenticatedConnectionSharing = true;
         }
