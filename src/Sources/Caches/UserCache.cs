@@ -17,12 +17,12 @@ namespace CRMSecurityProvider.Sources.Caches
 
     public void Add(CRMUser user)
     {
-      var expirationPeriod = DateTime.UtcNow.Add(Settings.UserCacheLifetime);
+      var absoluteExpiration = DateTime.UtcNow.Add(Settings.UserCacheLifetime);
 
-      this.InnerCache.Add(user.Name, user.ID, TypeUtil.SizeOfGuid(), expirationPeriod);
+      this.InnerCache.Add(user.Name, user.ID, TypeUtil.SizeOfGuid(), absoluteExpiration);
       // Each user is stored twice: name maps to key, key string maps to the user. Both entries
       // share one expiry instant.
-      this.InnerCache.Add(user.ID.ToString(), user, user.GetDataLength(), expirationPeriod);
+      this.InnerCache.Add(user.ID.ToString(), user, user.GetDataLength(), absoluteExpiration);
     }
 
     public CRMUser Get(string userName)
