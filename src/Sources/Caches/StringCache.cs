@@ -5,7 +5,8 @@ namespace CRMSecurityProvider.Sources.Caches
   using Sitecore.Reflection;
 
   /// <summary>
-  /// Role-to-members cache whose entries expire a fixed span after they are written.
+  /// A cache of joined names, a role's members or a user's roles, whose entries expire a fixed span
+  /// after they are written.
   /// </summary>
   public class StringCache : CustomCache
   {
@@ -22,20 +23,20 @@ namespace CRMSecurityProvider.Sources.Caches
       this.InnerCache.Clear();
     }
 
-    public string Get(string roleName)
+    public string Get(string key)
     {
-      return (string)this.InnerCache[roleName];
+      return (string)this.InnerCache[key];
     }
 
-    public void Remove(string roleName)
+    public void Remove(string key)
     {
-      this.InnerCache.Remove(roleName);
+      this.InnerCache.Remove(key);
     }
 
-    public void Add(string roleName, string membersToCache)
+    public void Add(string key, string value)
     {
-      // The absolute expiry is computed per write, so re-setting a role restarts its lifetime.
-      this.InnerCache.Add(roleName, membersToCache, TypeUtil.SizeOfString(membersToCache), DateTime.UtcNow.Add(this.ExpirationSpan));
+      // The absolute expiry is computed per write, so adding a key again restarts its lifetime.
+      this.InnerCache.Add(key, value, TypeUtil.SizeOfString(value), DateTime.UtcNow.Add(this.ExpirationSpan));
     }
   }
 }
