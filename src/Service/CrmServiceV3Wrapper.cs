@@ -72,7 +72,7 @@ namespace CRMSecurityProvider.Service
       list newMarketingList = new list();
       newMarketingList.listname = roleName;
       newMarketingList.membertype = new CrmNumber { Value = 2 }; //2 - dynamic
-      newMarketingList.createdfromcode = new Picklist { Value = 2 }; //2 - account, 3 - contact
+      newMarketingList.createdfromcode = new Picklist { Value = 2 }; //2 - contact
       bool result = false;
       Guid newRoleId;
 
