@@ -120,11 +120,11 @@ namespace CRMSecurityProvider.Service
         // The user name is split on spaces, with empty entries dropped. The first word becomes
         // firstname and the rest are rejoined with single spaces as lastname, so "Mary Ann  Smith"
         // gives "Mary" and "Ann Smith". A single word sets only firstname.
-        List<string> userNameArray = new List<string>(userName.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
-        properties.Add(new StringProperty { Name = "firstname", Value = userNameArray[0] });
-        if (userNameArray.Count > 1)
+        List<string> userNameWords = new List<string>(userName.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+        properties.Add(new StringProperty { Name = "firstname", Value = userNameWords[0] });
+        if (userNameWords.Count > 1)
         {
-          properties.Add(new StringProperty { Name = "lastname", Value = string.Join(" ", userNameArray.GetRange(1, userNameArray.Count - 1).ToArray()) });
+          properties.Add(new StringProperty { Name = "lastname", Value = string.Join(" ", userNameWords.GetRange(1, userNameWords.Count - 1).ToArray()) });
         }
       }
       // When the unique key is emailaddress1, userName already fills that field, so the email is
@@ -526,36 +526,36 @@ namespace CRMSecurityProvider.Service
       conditionEmpty.Operator = ConditionOperator.NotEqual;
       conditionEmpty.Values = new object[] { String.Empty };
 
-      FilterExpression filter1 = new FilterExpression();
-      filter1.Conditions = new[] { conditionState, conditionNull, conditionEmpty };
-      filter1.FilterOperator = LogicalOperator.And;
+      FilterExpression contactFilter = new FilterExpression();
+      contactFilter.Conditions = new[] { conditionState, conditionNull, conditionEmpty };
+      contactFilter.FilterOperator = LogicalOperator.And;
 
       ConditionExpression conditionListName = new ConditionExpression();
       conditionListName.AttributeName = "listname";
       conditionListName.Operator = ConditionOperator.Equal;
       conditionListName.Values = new object[] { roleName };
 
-      FilterExpression filter2 = new FilterExpression();
-      filter2.Conditions = new[] { conditionListName };
-      filter2.FilterOperator = LogicalOperator.And;
+      FilterExpression listFilter = new FilterExpression();
+      listFilter.Conditions = new[] { conditionListName };
+      listFilter.FilterOperator = LogicalOperator.And;
 
-      LinkEntity link2 = new LinkEntity();
-      link2.JoinOperator = JoinOperator.Inner;
-      link2.LinkCriteria = filter2;
-      link2.LinkFromAttributeName = "listid";
-      link2.LinkFromEntityName = EntityName.listmember.ToString();
-      link2.LinkToAttributeName = "listid";
-      link2.LinkToEntityName = EntityName.list.ToString();
+      LinkEntity listLink = new LinkEntity();
+      listLink.JoinOperator = JoinOperator.Inner;
+      listLink.LinkCriteria = listFilter;
+      listLink.LinkFromAttributeName = "listid";
+      listLink.LinkFromEntityName = EntityName.listmember.ToString();
+      listLink.LinkToAttributeName = "listid";
+      listLink.LinkToEntityName = EntityName.list.ToString();
 
       // The joins run from contact to listmember, matching contactid to entityid, and then to
       // list, matching listid, where the list name is filtered.
-      LinkEntity link1 = new LinkEntity();
-      link1.JoinOperator = JoinOperator.Inner;
-      link1.LinkEntities = new[] { link2 };
-      link1.LinkFromAttributeName = "contactid";
-      link1.LinkFromEntityName = EntityName.contact.ToString();
-      link1.LinkToAttributeName = "entityid";
-      link1.LinkToEntityName = EntityName.listmember.ToString();
+      LinkEntity listMemberLink = new LinkEntity();
+      listMemberLink.JoinOperator = JoinOperator.Inner;
+      listMemberLink.LinkEntities = new[] { listLink };
+      listMemberLink.LinkFromAttributeName = "contactid";
+      listMemberLink.LinkFromEntityName = EntityName.contact.ToString();
+      listMemberLink.LinkToAttributeName = "entityid";
+      listMemberLink.LinkToEntityName = EntityName.listmember.ToString();
 
       PagingInfo pagingInfo = new PagingInfo();
       // Members are read in pages of FetchThrottlingPageSize, starting from the first page.
@@ -564,9 +564,9 @@ namespace CRMSecurityProvider.Service
 
       QueryExpression query = new QueryExpression();
       query.ColumnSet = columns;
-      query.Criteria = filter1;
+      query.Criteria = contactFilter;
       query.EntityName = EntityName.contact.ToString();
-      query.LinkEntities = new[] { link1 };
+      query.LinkEntities = new[] { listMemberLink };
       query.PageInfo = pagingInfo;
 
       RetrieveMultipleRequest request = new RetrieveMultipleRequest();
@@ -579,26 +579,26 @@ namespace CRMSecurityProvider.Service
       {
         while (true)
         {
-          RetrieveMultipleResponse displayContactsResponse = (RetrieveMultipleResponse)CrmService.Execute(request);
-          if (displayContactsResponse != null)
+          RetrieveMultipleResponse contactsResponse = (RetrieveMultipleResponse)CrmService.Execute(request);
+          if (contactsResponse != null)
           {
-            if (displayContactsResponse.BusinessEntityCollection != null)
+            if (contactsResponse.BusinessEntityCollection != null)
             {
-              ConditionalLog.Info(String.Format("GetUsersInRole({0}). Retrieved {1} users from CRM.", roleName, displayContactsResponse.BusinessEntityCollection.BusinessEntities.Count()), this, TimerAction.Tick, "getUsersInRole");
+              ConditionalLog.Info(String.Format("GetUsersInRole({0}). Retrieved {1} users from CRM.", roleName, contactsResponse.BusinessEntityCollection.BusinessEntities.Count()), this, TimerAction.Tick, "getUsersInRole");
 
-              foreach (DynamicEntity entity in displayContactsResponse.BusinessEntityCollection.BusinessEntities)
+              foreach (DynamicEntity entity in contactsResponse.BusinessEntityCollection.BusinessEntities)
               {
                 StringProperty userNameProperty = (StringProperty)entity.Properties.ByName(Settings.UniqueKeyProperty);
                 userNames.Add(userNameProperty.Value);
               }
               // MoreRecords false ends the loop. Otherwise the next page is requested with the
               // cookie from this one, so CRM continues where this page stopped.
-              if (!displayContactsResponse.BusinessEntityCollection.MoreRecords)
+              if (!contactsResponse.BusinessEntityCollection.MoreRecords)
               {
                 break;
               }
               pagingInfo.PageNumber++;
-              pagingInfo.PagingCookie = displayContactsResponse.BusinessEntityCollection.PagingCookie;
+              pagingInfo.PagingCookie = contactsResponse.BusinessEntityCollection.PagingCookie;
             }
           }
         }
